@@ -42,6 +42,11 @@ namespace ModConfigManager
 
             // Register global patches
             _harmony.PatchAll();
+            // Several [HarmonyPatch] names on one method merge into the last one, so the other
+            // Input methods get the same prefixes here, each called straight from its method.
+            foreach (var name in new[] { "GetMouseButton", "GetMouseButtonDown" })
+                _harmony.Patch(AccessTools.Method(typeof(Input), name), new HarmonyMethod(typeof(InputBlockingPatch), nameof(InputBlockingPatch.Prefix_GetMouseButton)));
+            _harmony.Patch(AccessTools.Method(typeof(Input), "GetButton"), new HarmonyMethod(typeof(InputBlockingPatch), nameof(InputBlockingPatch.Prefix_GetButton)));
 
             // Listen to scene changes to update the menu transition state.
             SceneManager.sceneLoaded += OnSceneLoaded;
