@@ -51,28 +51,32 @@ public static class Program
 
     public static string Run(string line)
     {
-        var words = line.Trim().Split(' ', 3);
+        // A path is the rest of the line, except for type, whose text follows the path.
+        var words = line.Trim().Split(' ', 2);
+        var rest = words.Length > 1 ? words[1] : "";
         var output = new StringBuilder();
-        var target = words.Length > 1 && words[0] != "tree" && words[0] != "mouse" && words[0] != "scene" ? GameObject.Find(words[1]) : null;
         switch (words[0])
         {
             case "tree":
-                var roots = words.Length > 1 ? new[] { GameObject.Find(words[1])?.transform } : Resources.FindObjectsOfTypeAll<Transform>().Where(t => t.parent == null);
+                var roots = rest != "" ? new[] { GameObject.Find(rest)?.transform } : Resources.FindObjectsOfTypeAll<Transform>().Where(t => t.parent == null);
                 foreach (var root in roots.Where(r => r != null)) Tree(root, 0, output);
                 break;
             case "click":
             case "enter":
             case "leave":
+                var target = GameObject.Find(rest);
                 var reached = target != null && (words[0] == "click" ? EventSystem.Click(target) : words[0] == "enter" ? EventSystem.Enter(target) : EventSystem.Exit(target));
-                if (!reached) output.AppendLine("not reached: " + words[1]);
+                if (!reached) output.AppendLine("not reached: " + rest);
                 break;
             case "type":
-                var input = target?.GetComponent<TMP_InputField>();
-                if (input != null) input.text = words.Length > 2 ? words[2] : "";
-                else output.AppendLine("no input field: " + words[1]);
+                var pathAndText = rest.Split(' ', 2);
+                var input = GameObject.Find(pathAndText[0])?.GetComponent<TMP_InputField>();
+                if (input != null) input.text = pathAndText.Length > 1 ? pathAndText[1] : "";
+                else output.AppendLine("no input field: " + pathAndText[0]);
                 break;
             case "mouse":
-                Input.mousePosition = new Vector3(float.Parse(words[1]), float.Parse(words[2].Split(' ')[0]), 0);
+                var point = rest.Split(' ');
+                Input.mousePosition = new Vector3(float.Parse(point[0]), float.Parse(point[1]), 0);
                 Input.SetMouseButton(0, true);
                 Input.SetButton("Fire1", true);
                 output.AppendLine($"GetMouseButton(0)={Input.GetMouseButton(0)} GetMouseButtonDown(0)={Input.GetMouseButtonDown(0)} GetButton(Fire1)={Input.GetButton("Fire1")} GetButtonDown(Fire1)={Input.GetButtonDown("Fire1")} IsMouseOverUI={ModConfigManager.ModConfigUI.Instance?.IsMouseOverUI() ?? false}");
@@ -83,7 +87,7 @@ public static class Program
                 YAPYAP.InputManager.Instance.CancelAction.Perform();
                 break;
             case "scene":
-                SceneManager.LoadScene(words[1]);
+                SceneManager.LoadScene(rest);
                 break;
             default:
                 output.AppendLine("commands: tree [PATH], click PATH, enter PATH, leave PATH, type PATH TEXT, mouse X Y, cancel, scene NAME, quit");

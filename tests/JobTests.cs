@@ -1,0 +1,188 @@
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using YAPYAP;
+using static ModConfigManager.Tests.Game;
+
+namespace ModConfigManager.Tests
+{
+    // One test a job of shared/DESIGN.md, through the screen as the player uses it.
+    public class JobTests
+    {
+        [Fact]
+        public void LoadBindsItsSettingsPatchesAndLogs()
+        {
+            Assert.Contains("[Info : MOD通用配置框架] MOD通用配置框架 v1.0.6 loaded!", LoadLog);
+            Assert.Contains("[General]", OwnConfigAtLoad);
+            Assert.Contains("Language = Auto", OwnConfigAtLoad);
+            Assert.Contains("DebugMode = False", OwnConfigAtLoad);
+            var patched = Harmony.GetAllPatchedMethods().Select(m => m.DeclaringType.Name + "." + m.Name).ToList();
+            foreach (var method in new[] { "Input.GetMouseButton", "Input.GetMouseButtonDown", "Input.GetMouseButtonUp", "Input.GetButton", "Input.GetButtonDown", "GraphicRaycaster.Raycast", "PhysicsRaycaster.Raycast", "MenuController.Start" })
+                Assert.Contains(method, patched);
+        }
+
+        [Fact]
+        public void CornerButtonExitAndCancelOpenAndCloseTheScreen()
+        {
+            Open("Sample");
+            Click("ModConfigCornerCanvas/ModConfigButton");
+            Assert.False(ModConfigManager.IsUIShown);
+            Click("ModConfigCornerCanvas/ModConfigButton");
+            Click(Root + "Footer/BtnPart/ExitButton");
+            Assert.False(ModConfigManager.IsUIShown);
+            Click("ModConfigCornerCanvas/ModConfigButton");
+            Run("cancel");
+            Assert.False(ModConfigManager.IsUIShown);
+
+            Run("scene Game");
+            Assert.Null(Find("ModConfigCornerCanvas"));
+            Run("scene MainMenu");
+            Assert.NotNull(Find("ModConfigCornerCanvas"));
+            Assert.Single(Resources.FindObjectsOfTypeAll<Canvas>(), c => c.name == "ModConfigCornerCanvas");
+        }
+
+        [Fact]
+        public void ModListShowsEveryConfigWithItsCountAndHighlightsTheSelection()
+        {
+            Open("Sample");
+            Assert.Equal("Sample (8)", Text(ModButton("Sample")));
+            Assert.Equal("MOD通用配置框架 (2)", Text(ModButton("MOD通用配置框架")));
+            Assert.Equal("Empty (0)", Text(ModButton("Empty")));
+            Assert.Equal("Hidden (1)", Text(ModButton("Hidden")));
+            Assert.Equal(new Color(0.4f, 0.4f, 0.4f, 1f), Find(ModButton("Sample")).GetComponent<Image>().color);
+            Assert.Equal(new Color(0.15f, 0.15f, 0.15f, 1f), Find(ModButton("Empty")).GetComponent<Image>().color);
+        }
+
+        [Fact]
+        public void ConfigPageShowsSectionsAndAControlByType()
+        {
+            Open("Sample");
+            var headers = Find(Rows.TrimEnd('/')).GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(t => t.name == "SectionHeader").ToList();
+            Assert.Equal(new[] { "[ Numbers ]", "[ Options ]", "[ Text ]" }, headers.Select(h => h.text));
+            Assert.All(headers, h => Assert.Equal(new Color(1f, 0.85f, 0f), h.color));
+            Assert.NotNull(Find(Rows + "Entry_Count/Interaction/NumControl/CustomButton_+"));
+            Assert.NotNull(Find(Rows + "Entry_Enabled/Interaction/BoolControl/CustomButton_ON"));
+            Assert.NotNull(Find(Rows + "Entry_Mode/Interaction/CustomButton_Cycle Options"));
+            Assert.NotNull(Find(Rows + "Entry_Colour/Interaction/CustomButton_Cycle Options"));
+            Assert.NotNull(Find(Rows + "Entry_Name/Interaction/InputFieldRoot"));
+            Assert.Equal("1.5", Text(Rows + "Entry_Price/ValueDisp"));
+            Assert.NotNull(Find(Rows + "Entry_Price/Interaction/InputFieldRoot"));
+
+            Click(ModButton("Empty"));
+            Assert.Equal("This MOD has no displayable config entries", Text(Rows + "NoConfigHint"));
+        }
+
+        [Fact]
+        public void EditsAreStagedUntilApplyAndResetAllWritesTheDefaults()
+        {
+            Open("Sample");
+            Click(Rows + "Entry_Count/Interaction/NumControl/CustomButton_+");
+            Click(Rows + "Entry_Enabled/Interaction/BoolControl/CustomButton_OFF");
+            Assert.Contains("Count = 4", ConfigText("test.sample"));
+            Click(Root + "Footer/BtnPart/ApplyChangesButton");
+            Assert.Contains("Count = 5", ConfigText("test.sample"));
+            Assert.Contains("Enabled = False", ConfigText("test.sample"));
+
+            Click(Root + "Footer/BtnPart/ResetAllButton");
+            Assert.Contains("Count = 4", ConfigText("test.sample"));
+            Assert.Contains("Enabled = True", ConfigText("test.sample"));
+        }
+
+        [Fact]
+        public void TooltipShowsTheDescriptionNearThePointerWhileOverARow()
+        {
+            Open("Sample");
+            Input.mousePosition = new Vector3(300, 400, 0);
+            Assert.Equal("", Run("enter " + Rows + "Entry_Count"));
+            Assert.Equal("How many", Text("ModConfigRoot/ConfigTooltip"));
+            Input.mousePosition = new Vector3(500, 600, 0);
+            Run("tree ModConfigRoot/ConfigTooltip");
+            Assert.Equal(new Vector3(520, 580, 0), Find("ModConfigRoot/ConfigTooltip").transform.position);
+            Run("leave " + Rows + "Entry_Count");
+            Assert.Null(Find("ModConfigRoot/ConfigTooltip"));
+        }
+
+        [Fact]
+        public void LanguageButtonCyclesIsSavedAndRelabelsTheScreen()
+        {
+            Open("Sample");
+            var button = Root + "Footer/LangPart/LanguageToggleButton";
+            Click(button);
+            Assert.Equal("Auto (EN)", Text(button));
+            Service.Get<LocalisationManager>(out var localisation);
+            localisation.CurrentTranslator.Language = SystemLanguage.ChineseSimplified;
+            try
+            {
+                Click(button);
+                Assert.Equal("Chinese", Text(button));
+                Assert.Contains("Language = Chinese", ConfigText(ModConfigManager.PluginGuid));
+                Assert.Equal("退出", Text(Root + "Footer/BtnPart/ExitButton"));
+                Click(button);
+                Assert.Equal("English", Text(button));
+                Click(button);
+                Assert.Equal("Auto (CN)", Text(button));
+                Assert.Equal("UI 语言:", Text(Root + "Footer/LangPart/LangLabel"));
+            }
+            finally { localisation.CurrentTranslator.Language = SystemLanguage.English; }
+        }
+
+        [Fact]
+        public void DebugModeIsSavedAndLogsOnlyWhileOn()
+        {
+            Open("Sample");
+            var button = Root + "Footer/DebugPart/DebugToggleButton";
+            var log = Capture(() => Click(button));
+            Assert.Equal("ON", Text(button));
+            Assert.Contains("DebugMode = True", ConfigText(ModConfigManager.PluginGuid));
+            Assert.Contains("[Info : MOD通用配置框架] [DEBUG] ", log);
+            Click(button);
+            Assert.Equal("OFF", Text(button));
+            Assert.DoesNotContain("[DEBUG]", Capture(() => Click(ModButton("Empty"))));
+        }
+
+        [Fact]
+        public void OpenScreenIsolatesTheGamesInput()
+        {
+            var menuRaycaster = Find("MenuCanvas").GetComponent<GraphicRaycaster>();
+            var cameraRaycaster = Find("Main Camera").GetComponent<PhysicsRaycaster>();
+            Open("Sample");
+            Service.Get<MenuController>(out var menu);
+            Assert.True(InputManager.Instance.IsInputLocked);
+            Assert.Contains(ModConfigUI.Instance.gameObject, InputManager.Instance.InputFocusStack);
+            Assert.False(menu.enabled);
+            Assert.False(menuRaycaster.enabled);
+            Assert.False(cameraRaycaster.enabled);
+            Assert.Equal("not reached: MenuCanvas/PlayButton\n", Run("click MenuCanvas/PlayButton"));
+            Assert.StartsWith("GetMouseButton(0)=False GetMouseButtonDown(0)=False GetButton(Fire1)=False GetButtonDown(Fire1)=False", Run("mouse 10 10"));
+
+            cameraRaycaster.enabled = true;
+            Thread.Sleep(150);
+            Run("tree Main Camera");
+            Assert.False(cameraRaycaster.enabled);
+
+            Click(Root + "Footer/BtnPart/ExitButton");
+            Assert.False(InputManager.Instance.IsInputLocked);
+            Assert.Empty(InputManager.Instance.InputFocusStack);
+            Assert.True(menu.enabled && menuRaycaster.enabled && cameraRaycaster.enabled);
+            Assert.StartsWith("GetMouseButton(0)=True GetMouseButtonDown(0)=True GetButton(Fire1)=True GetButtonDown(Fire1)=True", Run("mouse 10 10"));
+        }
+
+        [Fact]
+        public void IsMouseOverUIIsTrueOnlyOverTheOpenPanel()
+        {
+            Assert.False(MouseOverBeforeShow);
+            Open("Sample");
+            Assert.EndsWith("IsMouseOverUI=True\n", Run("mouse 960 540"));
+            Assert.EndsWith("IsMouseOverUI=True\n", Run("mouse 1805 1010"));
+            Assert.EndsWith("IsMouseOverUI=False\n", Run("mouse 100 540"));
+            Assert.EndsWith("IsMouseOverUI=False\n", Run("mouse 960 1020"));
+            Click(Root + "Footer/BtnPart/ExitButton");
+            Assert.EndsWith("IsMouseOverUI=False\n", Run("mouse 960 540"));
+        }
+    }
+}
