@@ -78,6 +78,7 @@ namespace ModConfigManager.Tests
         public static void Open(string mod)
         {
             if (ModConfigManager.IsUIShown) ModConfigUI.Instance.Hide();
+            if (Find("MenuCanvas") == null) Run("scene MainMenu");
             ModConfigManager.ConfigLanguage.Value = "English";
             Click("ModConfigCornerCanvas/ModConfigButton");
             Click(ModButton("Empty"));

@@ -62,9 +62,11 @@ namespace ModConfigManager.Tests
         public void ConfigPageShowsSectionsAndAControlByType()
         {
             Open("Sample");
-            var headers = Find(Rows.TrimEnd('/')).GetComponentsInChildren<TMPro.TextMeshProUGUI>().Where(t => t.name == "SectionHeader").ToList();
-            Assert.Equal(new[] { "[ Numbers ]", "[ Options ]", "[ Text ]" }, headers.Select(h => h.text));
-            Assert.All(headers, h => Assert.Equal(new Color(1f, 0.85f, 0f), h.color));
+            var page = Find(Rows.TrimEnd('/')).transform;
+            var rows = Enumerable.Range(0, page.childCount).Select(i => page.GetChild(i)).ToList();
+            Assert.Equal("[ Numbers ] Entry_Count Entry_Speed [ Options ] Entry_Enabled Entry_Mode Entry_Colour Entry_Scale [ Text ] Entry_Name Entry_Price",
+                string.Join(" ", rows.Select(r => r.name == "SectionHeader" ? r.GetComponent<TMPro.TextMeshProUGUI>().text : r.name)));
+            Assert.All(rows.Where(r => r.name == "SectionHeader"), r => Assert.Equal(new Color(1f, 0.85f, 0f), r.GetComponent<TMPro.TextMeshProUGUI>().color));
             Assert.NotNull(Find(Rows + "Entry_Count/Interaction/NumControl/CustomButton_+"));
             Assert.NotNull(Find(Rows + "Entry_Enabled/Interaction/BoolControl/CustomButton_ON"));
             Assert.NotNull(Find(Rows + "Entry_Mode/Interaction/CustomButton_Cycle Options"));
@@ -72,6 +74,13 @@ namespace ModConfigManager.Tests
             Assert.NotNull(Find(Rows + "Entry_Name/Interaction/InputFieldRoot"));
             Assert.Equal("1.5", Text(Rows + "Entry_Price/ValueDisp"));
             Assert.NotNull(Find(Rows + "Entry_Price/Interaction/InputFieldRoot"));
+
+            // The footer's buttons are copies of the game's own button, in the game's font.
+            var template = Resources.FindObjectsOfTypeAll<UISettings>()[0].transform.Find("MainMenuButton");
+            var exit = Find(Root + "Footer/BtnPart/ExitButton");
+            Assert.Equal(template.GetComponent<Image>().color, exit.GetComponent<Image>().color);
+            Assert.Null(exit.GetComponentInChildren<LocalisedTMP>());
+            Assert.Equal("GameFont SDF", exit.GetComponentInChildren<TMPro.TextMeshProUGUI>().font.name);
 
             Click(ModButton("Empty"));
             Assert.Equal("This MOD has no displayable config entries", Text(Rows + "NoConfigHint"));
