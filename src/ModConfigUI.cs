@@ -1226,10 +1226,10 @@ namespace ModConfigManager
             hlg.childForceExpandWidth = false; 
             hlg.spacing = 10;
 
-            // Only these four types step by 1 and display rounded. Every other numeric type steps
-            // by 0.1 and shows two decimals, e.g. a float at 0.95 shows "1.05" after one press of
+            // The integer types step by 1 and display rounded. Float and double step by 0.1 and
+            // show two decimals, e.g. a float at 0.95 shows "1.05" after one press of
             // "+".
-            bool isIntType = entry.SettingType == typeof(int) || entry.SettingType == typeof(long) || entry.SettingType == typeof(byte) || entry.SettingType == typeof(short);
+            bool isIntType = entry.SettingType == typeof(int) || entry.SettingType == typeof(long) || entry.SettingType == typeof(byte) || entry.SettingType == typeof(short) || entry.SettingType == typeof(uint) || entry.SettingType == typeof(ulong) || entry.SettingType == typeof(ushort);
             float step = isIntType ? 1f : 0.1f;
 
             var btnDec = CreateButton(group, "-", () => {

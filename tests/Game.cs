@@ -20,6 +20,7 @@ namespace ModConfigManager.Tests
         {
             Config.Bind("Numbers", "Count", 4, new ConfigDescription("How many", new AcceptableValueRange<int>(0, 5)));
             Config.Bind("Numbers", "Speed", 0.95f, new ConfigDescription("How fast", new AcceptableValueRange<float>(0f, 1f)));
+            Config.Bind("Numbers", "Slots", 3u, "How many slots");
             Config.Bind("Options", "Enabled", true, "On or off");
             Config.Bind("Options", "Mode", Difficulty.Easy, "Difficulty");
             Config.Bind("Options", "Colour", "Red", new ConfigDescription("A colour", new AcceptableValueList<string>("Red", "Green", "Blue")));

@@ -28,7 +28,10 @@ namespace ModConfigManager.Tests
 
             Click(Rows + "Entry_Speed/Interaction/NumControl/CustomButton_+");
             Assert.Equal("1.00", Text(Rows + "Entry_Speed/ValueDisp"));
+            Click(Rows + "Entry_Slots/Interaction/NumControl/CustomButton_+");
+            Assert.Equal("4", Text(Rows + "Entry_Slots/ValueDisp"));
             Click(Apply);
+            Assert.Contains("Slots = 4", ConfigText("test.sample"));
             Assert.Contains("Count = 0", ConfigText("test.sample"));
             Assert.Contains("Speed = 1", ConfigText("test.sample"));
         }
