@@ -61,7 +61,7 @@ namespace UnityEngine
         }
 
         // Copies the whole tree of the original's object, with every component; references inside
-        // the tree point at the copies, and every event is copied so no copy shares its listeners.
+        // the tree point at the copies, and each event field is copied so no copy shares listeners.
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             var map = new Dictionary<Object, Object>();
