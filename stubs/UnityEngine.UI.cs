@@ -101,8 +101,9 @@ namespace UnityEngine.EventSystems
             bool pressed = Input.GetMouseButtonDown(0);
             Input.SetMouseButton(0, false);
             var button = pressed && Hit(target) ? Handler<Button>(target) : null;
-            button?.onClick.Invoke();
-            return button != null;
+            if (button == null) return false;
+            button.onClick.Invoke();
+            return true;
         }
 
         public static bool Enter(GameObject target) => Trigger(target, EventTriggerType.PointerEnter);

@@ -38,7 +38,8 @@ namespace ModConfigManager.Tests
             Run("cancel");
             Assert.False(ModConfigManager.IsUIShown);
 
-            Run("scene Game");
+            Click("MenuCanvas/PlayButton");
+            Assert.Null(Find("MenuCanvas"));
             Assert.Null(Find("ModConfigCornerCanvas"));
             Run("scene MainMenu");
             Assert.NotNull(Find("ModConfigCornerCanvas"));
