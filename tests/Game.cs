@@ -52,12 +52,7 @@ namespace ModConfigManager.Tests
 
         static Game()
         {
-            var previous = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(log);
-            Program.Load(Dir);
-            Console.SetOut(previous);
-            LoadLog = log.ToString();
+            LoadLog = Capture(() => Program.Load(Dir));
             OwnConfigAtLoad = ConfigText(ModConfigManager.PluginGuid);
             Program.LoadPlugin(typeof(SamplePlugin));
             Program.LoadPlugin(typeof(EmptyPlugin));
