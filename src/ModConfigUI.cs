@@ -1100,7 +1100,7 @@ namespace ModConfigManager
                     // catch, which keeps the previous staged value.
                     if (entry.SettingType == typeof(string)) _pendingChanges[entry] = str;
                     else if (string.IsNullOrEmpty(str)) _pendingChanges[entry] = entry.DefaultValue;
-                    else _pendingChanges[entry] = Convert.ChangeType(str, entry.SettingType);
+                    else _pendingChanges[entry] = TomlTypeConverter.ConvertToValue(str, entry.SettingType);
                     // The label is updated only after staging succeeds, so it never shows text
                     // that was not staged.
                     valueText.text = str;
@@ -1242,6 +1242,8 @@ namespace ModConfigManager
                 // int entries after they are widened to float.
                 if (entry.Description.AcceptableValues is AcceptableValueRange<float> range) val = Mathf.Clamp(val, range.MinValue, range.MaxValue);
                 if (entry.Description.AcceptableValues is AcceptableValueRange<int> rangeInt) val = Mathf.Clamp(val, rangeInt.MinValue, rangeInt.MaxValue);
+                // Unsigned types stop at 0, or the cast back would wrap -1 round to their maximum.
+                if (entry.SettingType == typeof(byte) || entry.SettingType == typeof(ushort) || entry.SettingType == typeof(uint) || entry.SettingType == typeof(ulong)) val = Mathf.Max(val, 0f);
                 // All arithmetic is done in float, then converted back to the entry's own type,
                 // because BoxedValue needs a boxed value of exactly SettingType.
                 _pendingChanges[entry] = CastToType(val, entry.SettingType);

@@ -132,6 +132,26 @@ namespace BepInEx.Configuration
         internal override object Clamp(object value) => AcceptableValues.Contains((T)value) ? value : AcceptableValues[0];
     }
 
+    // Values are kept in the file as invariant text, enums by name and colours as "#RRGGBBAA".
+    public static class TomlTypeConverter
+    {
+        public static string ConvertToString(object value, Type valueType)
+        {
+            if (!(value is Color c)) return Convert.ToString(value, CultureInfo.InvariantCulture);
+            return "#" + string.Concat(new[] { c.r, c.g, c.b, c.a }.Select(f => Mathf.RoundToInt(Mathf.Clamp(f, 0f, 1f) * 255).ToString("X2")));
+        }
+
+        public static object ConvertToValue(string value, Type valueType)
+        {
+            if (valueType.IsEnum) return Enum.Parse(valueType, value, true);
+            if (valueType != typeof(Color)) return Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
+            var hex = value.TrimStart('#');
+            if (hex.Length != 6 && hex.Length != 8) throw new FormatException("Not a colour: " + value);
+            float Channel(int i) => i < hex.Length ? int.Parse(hex.Substring(i, 2), NumberStyles.HexNumber) / 255f : 1f;
+            return new Color(Channel(0), Channel(2), Channel(4), Channel(6));
+        }
+    }
+
     public abstract class ConfigEntryBase
     {
         protected ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
@@ -150,14 +170,13 @@ namespace BepInEx.Configuration
         public object DefaultValue { get; }
         public abstract object BoxedValue { get; set; }
 
-        // Values are kept in the file as invariant text.
-        internal string GetSerializedValue() => Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
+        internal string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue, SettingType);
 
         internal void SetSerializedValue(string text)
         {
             try
             {
-                BoxedValue = SettingType.IsEnum ? Enum.Parse(SettingType, text, true) : Convert.ChangeType(text, SettingType, CultureInfo.InvariantCulture);
+                BoxedValue = TomlTypeConverter.ConvertToValue(text, SettingType);
             }
             catch (Exception)
             {

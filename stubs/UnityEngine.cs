@@ -343,11 +343,13 @@ namespace UnityEngine
         public static Color green => new Color(0, 1, 0);
         public static Color red => new Color(1, 0, 0);
         public static Color clear => new Color(0, 0, 0, 0);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
     public static class Mathf
     {
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
+        public static float Max(float a, float b) => a > b ? a : b;
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8);
     }

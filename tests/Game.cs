@@ -27,6 +27,7 @@ namespace ModConfigManager.Tests
             Config.Bind("Options", "Scale", 0.5f, new ConfigDescription("A scale", new AcceptableValueList<float>(0.5f, 1f, 1.5f)));
             Config.Bind("Text", "Name", "Player", "The name");
             Config.Bind("Text", "Price", 1.5m, "A decimal, shown with the fallback control");
+            Config.Bind("Text", "Tint", Color.red, "A colour, shown with the fallback control");
         }
     }
 

@@ -50,7 +50,7 @@ namespace ModConfigManager.Tests
         public void ModListShowsEveryConfigWithItsCountAndHighlightsTheSelection()
         {
             Open("Sample");
-            Assert.Equal("Sample (9)", Text(ModButton("Sample")));
+            Assert.Equal("Sample (10)", Text(ModButton("Sample")));
             Assert.Equal("MOD通用配置框架 (2)", Text(ModButton("MOD通用配置框架")));
             Assert.Equal("Empty (0)", Text(ModButton("Empty")));
             Assert.Equal("Hidden (1)", Text(ModButton("Hidden")));
@@ -64,7 +64,7 @@ namespace ModConfigManager.Tests
             Open("Sample");
             var page = Find(Rows.TrimEnd('/')).transform;
             var rows = Enumerable.Range(0, page.childCount).Select(i => page.GetChild(i)).ToList();
-            Assert.Equal("[ Numbers ] Entry_Count Entry_Speed Entry_Slots [ Options ] Entry_Enabled Entry_Mode Entry_Colour Entry_Scale [ Text ] Entry_Name Entry_Price",
+            Assert.Equal("[ Numbers ] Entry_Count Entry_Speed Entry_Slots [ Options ] Entry_Enabled Entry_Mode Entry_Colour Entry_Scale [ Text ] Entry_Name Entry_Price Entry_Tint",
                 string.Join(" ", rows.Select(r => r.name == "SectionHeader" ? r.GetComponent<TMPro.TextMeshProUGUI>().text : r.name)));
             Assert.All(rows.Where(r => r.name == "SectionHeader"), r => Assert.Equal(new Color(1f, 0.85f, 0f), r.GetComponent<TMPro.TextMeshProUGUI>().color));
             Assert.NotNull(Find(Rows + "Entry_Count/Interaction/NumControl/CustomButton_+"));
@@ -92,14 +92,17 @@ namespace ModConfigManager.Tests
             Open("Sample");
             Click(Rows + "Entry_Count/Interaction/NumControl/CustomButton_+");
             Click(Rows + "Entry_Enabled/Interaction/BoolControl/CustomButton_OFF");
+            Run("type " + Rows + "Entry_Tint/Interaction/InputFieldRoot #00FF00FF");
             Assert.Contains("Count = 4", ConfigText("test.sample"));
             Click(Root + "Footer/BtnPart/ApplyChangesButton");
             Assert.Contains("Count = 5", ConfigText("test.sample"));
             Assert.Contains("Enabled = False", ConfigText("test.sample"));
+            Assert.Contains("Tint = #00FF00FF", ConfigText("test.sample"));
 
             Click(Root + "Footer/BtnPart/ResetAllButton");
             Assert.Contains("Count = 4", ConfigText("test.sample"));
             Assert.Contains("Enabled = True", ConfigText("test.sample"));
+            Assert.Contains("Tint = #FF0000FF", ConfigText("test.sample"));
         }
 
         [Fact]
