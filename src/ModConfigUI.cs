@@ -269,7 +269,7 @@ namespace ModConfigManager
             // screen.
             scaler.referenceResolution = new Vector2(1920, 1080);
 
-            // 创建全屏背景拦截图，阻挡对游戏的射线检测 (1D = true, 1E = true, 1F = true)
+            // 创建全屏背景拦截图，阻挡对游戏的射线检测
             var bgRoot = new GameObject("RaycastBlocker", typeof(RectTransform), typeof(Image));
             bgRoot.transform.SetParent(_uiRoot.transform, false);
             var bgRT = bgRoot.GetComponent<RectTransform>();
@@ -278,10 +278,10 @@ namespace ModConfigManager
             bgRT.sizeDelta = Vector2.zero;
             var bgImg = bgRoot.GetComponent<Image>();
             bgImg.color = new Color(0, 0, 0, 0.4f);
-            bgImg.raycastTarget = true; // 1D: 完整射线
-            var bgCg = bgRoot.AddComponent<CanvasGroup>(); // 1E: CanvasGroup 阻挡
+            bgImg.raycastTarget = true; // 完整射线
+            var bgCg = bgRoot.AddComponent<CanvasGroup>(); // CanvasGroup 阻挡
             bgCg.blocksRaycasts = true;
-            bgCg.interactable = true; // 1F: 确保强制交互
+            bgCg.interactable = true; // 确保强制交互
 
             // 中央面板
             var panel = new GameObject("Panel", typeof(RectTransform), typeof(Image), typeof(RectMask2D)).transform;
@@ -465,7 +465,7 @@ namespace ModConfigManager
                 le.preferredWidth = 200; le.preferredHeight = 60;
                 
                 var img = btn.GetComponent<Image>();
-                if (img != null) img.raycastTarget = true; // 1D: 按钮实体化
+                if (img != null) img.raycastTarget = true; // 按钮实体化
                 
                 var tmp = btn.GetComponentInChildren<TextMeshProUGUI>();
                 if (tmp != null) tmp.fontSize = 26;
@@ -635,7 +635,7 @@ namespace ModConfigManager
                 return;
             }
 
-            // 5. 清理多余的渲染干扰组件 (仅对非容器节点)
+            // 4. 清理多余的渲染干扰组件 (仅对非容器节点)
             var extraCanvas = go.GetComponent<Canvas>();
             // A nested Canvas would draw the subtree in its own sort order and ignore the root's
             // sortingOrder, so it is removed.
@@ -752,7 +752,7 @@ namespace ModConfigManager
             
             if (tmp != null)
             {
-                // 1F: 按钮文字强制赋值
+                // 按钮文字强制赋值
                 if (_chineseFont != null) tmp.font = _chineseFont;
                 tmp.text = text;
                 tmp.fontSize = 20;
@@ -1061,7 +1061,7 @@ namespace ModConfigManager
             var root = new GameObject("InputFieldRoot", typeof(RectTransform), typeof(Image), typeof(TMP_InputField));
             root.transform.SetParent(parent, false);
             
-            // 1F: 强制输入框背景为不透明深色，阻挡列表文字透出
+            // 强制输入框背景为不透明深色，阻挡列表文字透出
             var bg = root.GetComponent<Image>();
             bg.color = new Color(0.15f, 0.15f, 0.15f, 1f);
             bg.raycastTarget = true; // 彻底拦截射线
@@ -1258,7 +1258,7 @@ namespace ModConfigManager
             inputGo.transform.SetParent(group, false);
             var inputImg = inputGo.GetComponent<Image>();
             inputImg.color = new Color(0.05f, 0.05f, 0.05f, 1f);
-            inputImg.raycastTarget = true; // 1D: 强制输入面板拦截射线
+            inputImg.raycastTarget = true; // 强制输入面板拦截射线
 
             var inputLE = inputGo.AddComponent<LayoutElement>();
             inputLE.preferredWidth = 100; inputLE.preferredHeight = 55;
