@@ -517,8 +517,8 @@ namespace ModConfigManager
             var footer = panel.Find("Footer");
             if (footer != null)
             {
-                var langPart = footer.Find("LangPart/LangLabel")?.GetComponent<TextMeshProUGUI>();
-                if (langPart != null) langPart.text = ModConfigManager.GetLocalizedText("UI 语言:", "UI Language:");
+                var langLabel = footer.Find("LangPart/LangLabel")?.GetComponent<TextMeshProUGUI>();
+                if (langLabel != null) langLabel.text = ModConfigManager.GetLocalizedText("UI 语言:", "UI Language:");
 
                 var langBtnText = footer.Find("LangPart/LanguageToggleButton")?.GetComponentInChildren<TextMeshProUGUI>();
                 if (langBtnText != null) 
@@ -532,20 +532,20 @@ namespace ModConfigManager
                     else langBtnText.text = lang == "Chinese" ? "Chinese" : "English";
                 }
 
-                var debugPart = footer.Find("DebugPart/DebugLabel")?.GetComponent<TextMeshProUGUI>();
-                if (debugPart != null) debugPart.text = ModConfigManager.GetLocalizedText("调试模式:", "Debug Mode:");
+                var debugLabel = footer.Find("DebugPart/DebugLabel")?.GetComponent<TextMeshProUGUI>();
+                if (debugLabel != null) debugLabel.text = ModConfigManager.GetLocalizedText("调试模式:", "Debug Mode:");
 
-                var debugToggleBtn = footer.Find("DebugPart/DebugToggleButton")?.GetComponentInChildren<TextMeshProUGUI>();
-                if (debugToggleBtn != null) debugToggleBtn.text = ModConfigManager.ConfigDebugMode.Value ? "ON" : "OFF";
+                var debugToggleText = footer.Find("DebugPart/DebugToggleButton")?.GetComponentInChildren<TextMeshProUGUI>();
+                if (debugToggleText != null) debugToggleText.text = ModConfigManager.ConfigDebugMode.Value ? "ON" : "OFF";
 
-                var resetAllBtn = footer.Find("BtnPart/ResetAllButton")?.GetComponentInChildren<TextMeshProUGUI>();
-                if (resetAllBtn != null) resetAllBtn.text = ModConfigManager.GetLocalizedText("全部重置", "Reset All");
+                var resetAllText = footer.Find("BtnPart/ResetAllButton")?.GetComponentInChildren<TextMeshProUGUI>();
+                if (resetAllText != null) resetAllText.text = ModConfigManager.GetLocalizedText("全部重置", "Reset All");
 
-                var applyBtn = footer.Find("BtnPart/ApplyChangesButton")?.GetComponentInChildren<TextMeshProUGUI>();
-                if (applyBtn != null) applyBtn.text = ModConfigManager.GetLocalizedText("应用修改", "Apply Changes");
+                var applyText = footer.Find("BtnPart/ApplyChangesButton")?.GetComponentInChildren<TextMeshProUGUI>();
+                if (applyText != null) applyText.text = ModConfigManager.GetLocalizedText("应用修改", "Apply Changes");
 
-                var exitBtn = footer.Find("BtnPart/ExitButton")?.GetComponentInChildren<TextMeshProUGUI>();
-                if (exitBtn != null) exitBtn.text = ModConfigManager.GetLocalizedText("退出", "Exit");
+                var exitText = footer.Find("BtnPart/ExitButton")?.GetComponentInChildren<TextMeshProUGUI>();
+                if (exitText != null) exitText.text = ModConfigManager.GetLocalizedText("退出", "Exit");
             }
 
             // Rebuilding the list and the open mod redraws every label in the current language and
@@ -1015,9 +1015,9 @@ namespace ModConfigManager
             interImg.raycastTarget = false; // 交互容器不拦截，只需保证子元素拦截
 
             // 1. Dropdown Priority
-            var valueListLen = (entry.Description.AcceptableValues as AcceptableValueList<string>);
-            if (valueListLen != null) {
-                CreateDropdownUI(interactionGo.transform, entry, valueDisplay, valueListLen.AcceptableValues.ToList());
+            var stringValueList = (entry.Description.AcceptableValues as AcceptableValueList<string>);
+            if (stringValueList != null) {
+                CreateDropdownUI(interactionGo.transform, entry, valueDisplay, stringValueList.AcceptableValues.ToList());
             } else if ((entry.Description.AcceptableValues as AcceptableValueList<int>) != null) {
                 CreateDropdownUI(interactionGo.transform, entry, valueDisplay, (entry.Description.AcceptableValues as AcceptableValueList<int>).AcceptableValues.Select(v => v.ToString()).ToList());
             } else if ((entry.Description.AcceptableValues as AcceptableValueList<float>) != null) {
