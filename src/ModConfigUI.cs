@@ -1053,7 +1053,7 @@ namespace ModConfigManager
 
             // Run last, after all child controls exist, so the sweep also reaches the buttons and
             // input boxes inside this row.
-            FixClippingRecursive(entryGo.gameObject);
+            FixClippingRecursive(entryGo);
         }
 
         private void CreateStringUI(Transform parent, ConfigEntryBase entry, TextMeshProUGUI valueText)
